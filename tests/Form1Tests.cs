@@ -1,5 +1,6 @@
 namespace FTDIService.Tests
 {
+	using System.IO;
 	using Xunit;
 
 	public class Form1Tests
@@ -25,7 +26,7 @@ namespace FTDIService.Tests
 		public void TypesAndLogsThePayloadOfAFrame()
 		{
 			using (Device device = new Device())
-			using (var port = device.Plug())
+			using (FileStream port = device.Plug())
 			{
 				device.Send(port, 2, 0, 255, 9, 0, 0, 0, 65, 66, 67, 3);
 				Assert.Equal(new[] { "press vk=65 scan=30", "release vk=65 scan=30", "press vk=66 scan=48", "release vk=66 scan=48", "press vk=67 scan=46", "release vk=67 scan=46" }, device.Keys(6));
@@ -37,7 +38,7 @@ namespace FTDIService.Tests
 		public void AssemblesSplitFramesAndDropsFramesThatBreakTheRules()
 		{
 			using (Device device = new Device())
-			using (var port = device.Plug())
+			using (FileStream port = device.Plug())
 			{
 				device.Send(port, 2, 0, 255, 7, 0);
 				device.Send(port, 0, 0, 49, 3);
