@@ -106,10 +106,10 @@ namespace FTDIService
 		{
 			FTDI.FT_DEVICE_INFO_NODE fTDEVICEINFONODE = null;
 			FTDI.FT_DEVICE_INFO_NODE[] fTDEVICEINFONODEArray = null;
-			// Closing and resetting first lets this method run again after an IO error on a handle
+			// Resetting and closing first lets this method run again after an IO error on a handle
 			// that is already open.
-			ftdi.Close();
 			ftdi.ResetPort();
+			ftdi.Close();
 			if (ftdi.GetDeviceList(ref fTDEVICEINFONODEArray) != FTDI.FT_STATUS.FT_OK)
 			{
 				return false;
@@ -190,6 +190,11 @@ namespace FTDIService
 				{
 					return numArray2;
 				}
+			}
+			if (num == -1)
+			{
+				// No start marker: none of these bytes can begin a frame.
+				m_list.Clear();
 			}
 			return null;
 		}
