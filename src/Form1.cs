@@ -36,13 +36,11 @@ namespace FTDIService
 			try
 			{
 				FTDI fTDI = new FTDI();
-				int num = 150;
-
-				byte[] numArray = this.CreateProtocol((byte)num, new byte[] { 11 });
+				byte[] numArray = this.CreateProtocol(150, new byte[] { 11 });
 
 				byte[] numArray1 = new byte[255];
 
-				uint num1 = new uint();
+				uint num1 = 0;
 
 				FTDI.FT_STATUS fTSTATU = FTDI.FT_STATUS.FT_IO_ERROR;
 
@@ -70,9 +68,9 @@ namespace FTDIService
 							// The payload is the bytes from index 6 up to the stated length. For
 							// example, a length of 9 gives 3 payload bytes.
 							numArray3 = new byte[numArray2[2] - 6];
-							Array.Copy(numArray2, 6, numArray3, 0, (int)numArray3.Length);
+							Array.Copy(numArray2, 6, numArray3, 0, numArray3.Length);
 							this.WriteEvent(3, Encoding.ASCII.GetString(numArray3), EventLogEntryType.Information);
-							for (int i = 0; i < (int)numArray3.Length; i++)
+							for (int i = 0; i < numArray3.Length; i++)
 							{
 								// Each payload byte is used as a virtual-key code. It is pressed,
 								// then released with flag 2, the key-up flag.
@@ -99,7 +97,7 @@ namespace FTDIService
 		private static byte ScanCode(byte Character)
 		{
 			// Map type 0 translates a virtual-key code into its scan code.
-			return Convert.ToByte(Form1.MapVirtualKey((uint)Character & 255, 0));
+			return Convert.ToByte(Form1.MapVirtualKey(Character, 0));
 		}
 
 		private bool OpenConnection(FTDI ftdi)
@@ -114,10 +112,8 @@ namespace FTDIService
 			{
 				return false;
 			}
-			FTDI.FT_DEVICE_INFO_NODE[] fTDEVICEINFONODEArray1 = fTDEVICEINFONODEArray;
-			for (int i = 0; i < (int)fTDEVICEINFONODEArray1.Length; i++)
+			foreach (FTDI.FT_DEVICE_INFO_NODE fTDEVICEINFONODE1 in fTDEVICEINFONODEArray)
 			{
-				FTDI.FT_DEVICE_INFO_NODE fTDEVICEINFONODE1 = fTDEVICEINFONODEArray1[i];
 				// Only the first FT232R device in the list is used.
 				if (fTDEVICEINFONODE1.Type == FTDI.FT_DEVICE.FT_DEVICE_232R)
 				{
@@ -163,10 +159,8 @@ namespace FTDIService
 		private byte XORByte(byte[] _bytes)
 		{
 			byte num = 0;
-			byte[] numArray = _bytes;
-			for (int i = 0; i < (int)numArray.Length; i++)
+			foreach (byte num1 in _bytes)
 			{
-				byte num1 = numArray[i];
 				num = (byte)(num ^ num1);
 			}
 			return num;
@@ -176,16 +170,15 @@ namespace FTDIService
 		{
 			byte[] numArray = new byte[] { 2 };
 			byte[] numArray1 = new byte[] { 3 };
-			int num = 0;
 			int num1 = 0;
-			num = this.IndexOf(m_list, 0, numArray);
+			int num = this.IndexOf(m_list, 0, numArray);
 			if (num != -1 && (num1 = this.IndexOf(m_list, num, numArray1)) != -1)
 			{
-				byte[] numArray2 = new byte[num1 - num - (int)numArray.Length];
-				m_list.CopyTo(num + (int)numArray.Length, numArray2, 0, (int)numArray2.Length);
+				byte[] numArray2 = new byte[num1 - num - numArray.Length];
+				m_list.CopyTo(num + numArray.Length, numArray2, 0, numArray2.Length);
 				// Everything up to and including the end marker is dropped, even if the frame is
 				// then rejected. A frame that was not recognised is lost.
-				m_list.RemoveRange(0, num1 + (int)numArray1.Length);
+				m_list.RemoveRange(0, num1 + numArray1.Length);
 				if (numArray2.Length > 1 && numArray2[1] == 255)
 				{
 					return numArray2;
@@ -210,7 +203,7 @@ namespace FTDIService
 			byte[] bytes = Encoding.ASCII.GetBytes(str);
 			// The checksum is sent as two ASCII hex digits. A single digit gets a leading '0', so
 			// 0x0A is sent as "0A".
-			if ((int)bytes.Length != 1)
+			if (bytes.Length != 1)
 			{
 				num = bytes[0];
 				num1 = bytes[1];
@@ -227,7 +220,7 @@ namespace FTDIService
 			numArray[1] = 255;
 			numArray[2] = DeviceId;
 			numArray[3] = Convert.ToByte(data.Length + 3);
-			Array.Copy(data, 0, numArray, 4, (int)data.Length);
+			Array.Copy(data, 0, numArray, 4, data.Length);
 			numArray[7 + data.Length - 3] = num;
 			numArray[7 + data.Length - 2] = num1;
 			numArray[7 + data.Length - 1] = 3;
@@ -238,13 +231,13 @@ namespace FTDIService
 		{
 			int num = 0;
 			int num1 = m_startindex;
-			while (num1 < (int)m_list.Length)
+			while (num1 < m_list.Length)
 			{
-				while (num < (int)m_data.Length)
+				while (num < m_data.Length)
 				{
 					// The pattern runs past the end of the list, so no match is possible from here
 					// on.
-					if ((int)m_list.Length <= num1 + num)
+					if (m_list.Length <= num1 + num)
 					{
 						return -1;
 					}
@@ -258,7 +251,7 @@ namespace FTDIService
 						num++;
 					}
 				}
-				if (num == (int)m_data.Length)
+				if (num == m_data.Length)
 				{
 					return num1;
 				}
@@ -273,7 +266,7 @@ namespace FTDIService
 			int num1 = m_startindex;
 			while (num1 < m_list.Count)
 			{
-				while (num < (int)m_data.Length)
+				while (num < m_data.Length)
 				{
 					if (m_list.Count <= num1 + num)
 					{
@@ -289,7 +282,7 @@ namespace FTDIService
 						num++;
 					}
 				}
-				if (num == (int)m_data.Length)
+				if (num == m_data.Length)
 				{
 					return num1;
 				}
