@@ -35,57 +35,57 @@ namespace FTDIService
 			this.isStarted = true;
 			try
 			{
-				FTDI fTDI = new FTDI();
-				byte[] numArray = this.CreateProtocol(150, new byte[] { 11 });
+				FTDI ftdi = new FTDI();
+				byte[] protocol = this.CreateProtocol(150, new byte[] { 11 });
 
-				byte[] numArray1 = new byte[255];
+				byte[] buffer = new byte[255];
 
-				uint num1 = 0;
+				uint bytesRead = 0;
 
-				FTDI.FT_STATUS fTSTATU = FTDI.FT_STATUS.FT_IO_ERROR;
+				FTDI.FT_STATUS status = FTDI.FT_STATUS.FT_IO_ERROR;
 
-				this.OpenConnection(fTDI);
+				this.OpenConnection(ftdi);
 
-				fTDI.SetEventNotification(3u, new EventWaitHandle(false, EventResetMode.AutoReset, "DENEME"));
+				ftdi.SetEventNotification(3u, new EventWaitHandle(false, EventResetMode.AutoReset, "DENEME"));
 				while (this.isStarted)
 				{
-					numArray1 = new byte[255];
+					buffer = new byte[255];
 					// Status starts as FT_IO_ERROR and is only updated when the port is open, so a
 					// failed open keeps the reconnect branch below firing on every pass.
-					if (fTDI.IsOpen && (fTSTATU = fTDI.Read(numArray1, (uint)numArray1.Length, ref num1)) == FTDI.FT_STATUS.FT_OK && num1 != 0)
+					if (ftdi.IsOpen && (status = ftdi.Read(buffer, (uint)buffer.Length, ref bytesRead)) == FTDI.FT_STATUS.FT_OK && bytesRead != 0)
 					{
-						byte[] numArray2 = new byte[num1];
-						byte[] numArray3 = null;
-						Array.Copy(numArray1, numArray2, num1);
+						byte[] data = new byte[bytesRead];
+						byte[] payload = null;
+						Array.Copy(buffer, data, bytesRead);
 						// Bytes collect across reads, so a frame split over several reads is still
 						// assembled; CheckData removes consumed bytes.
-						this.mDataList.AddRange(numArray2);
-						numArray2 = this.CheckData(this.mDataList);
+						this.mDataList.AddRange(data);
+						data = this.CheckData(this.mDataList);
 						// Byte 2 of the extracted frame is its length. It must be at least 6 and
 						// no longer than the frame, or the copy below would go out of range.
-						if (numArray2 != null && numArray2.Length > 2 && numArray2[2] >= 6 && numArray2[2] <= numArray2.Length)
+						if (data != null && data.Length > 2 && data[2] >= 6 && data[2] <= data.Length)
 						{
 							// The payload is the bytes from index 6 up to the stated length. For
 							// example, a length of 9 gives 3 payload bytes.
-							numArray3 = new byte[numArray2[2] - 6];
-							Array.Copy(numArray2, 6, numArray3, 0, numArray3.Length);
-							this.WriteEvent(3, Encoding.ASCII.GetString(numArray3), EventLogEntryType.Information);
-							for (int i = 0; i < numArray3.Length; i++)
+							payload = new byte[data[2] - 6];
+							Array.Copy(data, 6, payload, 0, payload.Length);
+							this.WriteEvent(3, Encoding.ASCII.GetString(payload), EventLogEntryType.Information);
+							for (int i = 0; i < payload.Length; i++)
 							{
 								// Each payload byte is used as a virtual-key code. It is pressed,
 								// then released with flag 2, the key-up flag.
-								Form1.keybd_event(numArray3[i], Form1.ScanCode(numArray3[i]), 0, 0);
-								Form1.keybd_event(numArray3[i], Form1.ScanCode(numArray3[i]), 2, 0);
+								Form1.keybd_event(payload[i], Form1.ScanCode(payload[i]), 0, 0);
+								Form1.keybd_event(payload[i], Form1.ScanCode(payload[i]), 2, 0);
 							}
-							numArray1 = new byte[255];
+							buffer = new byte[255];
 						}
 					}
-					if (fTSTATU == FTDI.FT_STATUS.FT_IO_ERROR)
+					if (status == FTDI.FT_STATUS.FT_IO_ERROR)
 					{
 						this.WriteEvent(1, "Error IO", EventLogEntryType.Error);
-						this.OpenConnection(fTDI);
+						this.OpenConnection(ftdi);
 					}
-					numArray1 = new byte[255];
+					buffer = new byte[255];
 				}
 			}
 			catch (Exception exception)
@@ -102,30 +102,30 @@ namespace FTDIService
 
 		private bool OpenConnection(FTDI ftdi)
 		{
-			FTDI.FT_DEVICE_INFO_NODE fTDEVICEINFONODE = null;
-			FTDI.FT_DEVICE_INFO_NODE[] fTDEVICEINFONODEArray = null;
+			FTDI.FT_DEVICE_INFO_NODE device = null;
+			FTDI.FT_DEVICE_INFO_NODE[] devices = null;
 			// Resetting and closing first lets this method run again after an IO error on a handle
 			// that is already open.
 			ftdi.ResetPort();
 			ftdi.Close();
-			if (ftdi.GetDeviceList(ref fTDEVICEINFONODEArray) != FTDI.FT_STATUS.FT_OK)
+			if (ftdi.GetDeviceList(ref devices) != FTDI.FT_STATUS.FT_OK)
 			{
 				return false;
 			}
-			foreach (FTDI.FT_DEVICE_INFO_NODE fTDEVICEINFONODE1 in fTDEVICEINFONODEArray)
+			foreach (FTDI.FT_DEVICE_INFO_NODE node in devices)
 			{
 				// Only the first FT232R device in the list is used.
-				if (fTDEVICEINFONODE1.Type == FTDI.FT_DEVICE.FT_DEVICE_232R)
+				if (node.Type == FTDI.FT_DEVICE.FT_DEVICE_232R)
 				{
-					fTDEVICEINFONODE = fTDEVICEINFONODE1;
+					device = node;
 					break;
 				}
 			}
-			if (fTDEVICEINFONODE == null)
+			if (device == null)
 			{
 				return false;
 			}
-			if (ftdi.OpenBySerialNumber(fTDEVICEINFONODE.SerialNumber) != FTDI.FT_STATUS.FT_OK)
+			if (ftdi.OpenBySerialNumber(device.SerialNumber) != FTDI.FT_STATUS.FT_OK)
 			{
 				return false;
 			}
@@ -139,17 +139,17 @@ namespace FTDIService
 
 		private void WriteEvent(int MessageId, string Message, EventLogEntryType Logtype)
 		{
-			string str = "FTDService";
-			string str1 = "Application";
+			string source = "FTDService";
+			string logName = "Application";
 			try
 			{
 				// Creating an event source needs administrator rights. Any logging failure is
 				// swallowed so it cannot stop the read loop.
-				if (!EventLog.SourceExists(str))
+				if (!EventLog.SourceExists(source))
 				{
-					EventLog.CreateEventSource(str, str1);
+					EventLog.CreateEventSource(source, logName);
 				}
-				EventLog.WriteEntry(str, Message, Logtype, MessageId);
+				EventLog.WriteEntry(source, Message, Logtype, MessageId);
 			}
 			catch
 			{
@@ -158,33 +158,33 @@ namespace FTDIService
 
 		private byte XORByte(byte[] _bytes)
 		{
-			byte num = 0;
-			foreach (byte num1 in _bytes)
+			byte checksum = 0;
+			foreach (byte value in _bytes)
 			{
-				num = (byte)(num ^ num1);
+				checksum = (byte)(checksum ^ value);
 			}
-			return num;
+			return checksum;
 		}
 
 		private byte[] CheckData(ArrayList m_list)
 		{
-			byte[] numArray = new byte[] { 2 };
-			byte[] numArray1 = new byte[] { 3 };
-			int num1 = 0;
-			int num = this.IndexOf(m_list, 0, numArray);
-			if (num != -1 && (num1 = this.IndexOf(m_list, num, numArray1)) != -1)
+			byte[] startMarker = new byte[] { 2 };
+			byte[] endMarker = new byte[] { 3 };
+			int end = 0;
+			int start = this.IndexOf(m_list, 0, startMarker);
+			if (start != -1 && (end = this.IndexOf(m_list, start, endMarker)) != -1)
 			{
-				byte[] numArray2 = new byte[num1 - num - numArray.Length];
-				m_list.CopyTo(num + numArray.Length, numArray2, 0, numArray2.Length);
+				byte[] frame = new byte[end - start - startMarker.Length];
+				m_list.CopyTo(start + startMarker.Length, frame, 0, frame.Length);
 				// Everything up to and including the end marker is dropped, even if the frame is
 				// then rejected. A frame that was not recognised is lost.
-				m_list.RemoveRange(0, num1 + numArray1.Length);
-				if (numArray2.Length > 1 && numArray2[1] == 255)
+				m_list.RemoveRange(0, end + endMarker.Length);
+				if (frame.Length > 1 && frame[1] == 255)
 				{
-					return numArray2;
+					return frame;
 				}
 			}
-			if (num == -1)
+			if (start == -1)
 			{
 				// No start marker: none of these bytes can begin a frame.
 				m_list.Clear();
@@ -194,99 +194,99 @@ namespace FTDIService
 
 		private byte[] CreateProtocol(byte DeviceId, byte[] data)
 		{
-			byte num;
-			byte num1;
+			byte highDigit;
+			byte lowDigit;
 			// The checksum is the XOR of 253, the device id, the data length plus 3, and every
 			// data byte.
-			byte length = (byte)(253 ^ DeviceId ^ data.Length + 3 ^ this.XORByte(data));
-			string str = string.Format("{0:X}", length);
-			byte[] bytes = Encoding.ASCII.GetBytes(str);
+			byte checksum = (byte)(253 ^ DeviceId ^ data.Length + 3 ^ this.XORByte(data));
+			string hex = string.Format("{0:X}", checksum);
+			byte[] digits = Encoding.ASCII.GetBytes(hex);
 			// The checksum is sent as two ASCII hex digits. A single digit gets a leading '0', so
 			// 0x0A is sent as "0A".
-			if (bytes.Length != 1)
+			if (digits.Length != 1)
 			{
-				num = bytes[0];
-				num1 = bytes[1];
+				highDigit = digits[0];
+				lowDigit = digits[1];
 			}
 			else
 			{
-				num = 48;
-				num1 = bytes[0];
+				highDigit = 48;
+				lowDigit = digits[0];
 			}
 			// The frame is 2, 255, id, length+3, data, two checksum digits, then 3. One data byte
 			// gives 8 bytes in total.
-			byte[] numArray = new byte[7 + data.Length];
-			numArray[0] = 2;
-			numArray[1] = 255;
-			numArray[2] = DeviceId;
-			numArray[3] = Convert.ToByte(data.Length + 3);
-			Array.Copy(data, 0, numArray, 4, data.Length);
-			numArray[7 + data.Length - 3] = num;
-			numArray[7 + data.Length - 2] = num1;
-			numArray[7 + data.Length - 1] = 3;
-			return numArray;
+			byte[] frame = new byte[7 + data.Length];
+			frame[0] = 2;
+			frame[1] = 255;
+			frame[2] = DeviceId;
+			frame[3] = Convert.ToByte(data.Length + 3);
+			Array.Copy(data, 0, frame, 4, data.Length);
+			frame[7 + data.Length - 3] = highDigit;
+			frame[7 + data.Length - 2] = lowDigit;
+			frame[7 + data.Length - 1] = 3;
+			return frame;
 		}
 
 		private int IndexOf(byte[] m_list, int m_startindex, byte[] m_data)
 		{
-			int num = 0;
-			int num1 = m_startindex;
-			while (num1 < m_list.Length)
+			int matched = 0;
+			int index = m_startindex;
+			while (index < m_list.Length)
 			{
-				while (num < m_data.Length)
+				while (matched < m_data.Length)
 				{
 					// The pattern runs past the end of the list, so no match is possible from here
 					// on.
-					if (m_list.Length <= num1 + num)
+					if (m_list.Length <= index + matched)
 					{
 						return -1;
 					}
-					if (m_list[num1 + num] != m_data[num])
+					if (m_list[index + matched] != m_data[matched])
 					{
-						num = 0;
+						matched = 0;
 						break;
 					}
 					else
 					{
-						num++;
+						matched++;
 					}
 				}
-				if (num == m_data.Length)
+				if (matched == m_data.Length)
 				{
-					return num1;
+					return index;
 				}
-				num1++;
+				index++;
 			}
 			return -1;
 		}
 
 		private int IndexOf(ArrayList m_list, int m_startindex, byte[] m_data)
 		{
-			int num = 0;
-			int num1 = m_startindex;
-			while (num1 < m_list.Count)
+			int matched = 0;
+			int index = m_startindex;
+			while (index < m_list.Count)
 			{
-				while (num < m_data.Length)
+				while (matched < m_data.Length)
 				{
-					if (m_list.Count <= num1 + num)
+					if (m_list.Count <= index + matched)
 					{
 						return -1;
 					}
-					if ((byte)m_list[num1 + num] != m_data[num])
+					if ((byte)m_list[index + matched] != m_data[matched])
 					{
-						num = 0;
+						matched = 0;
 						break;
 					}
 					else
 					{
-						num++;
+						matched++;
 					}
 				}
-				if (num == m_data.Length)
+				if (matched == m_data.Length)
 				{
-					return num1;
+					return index;
 				}
-				num1++;
+				index++;
 			}
 			return -1;
 		}
