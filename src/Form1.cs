@@ -73,9 +73,9 @@ namespace FTDIService
 							for (int i = 0; i < payload.Length; i++)
 							{
 								// Each payload byte is used as a virtual-key code. It is pressed,
-								// then released with flag 2, the key-up flag.
+								// then released.
 								Form1.keybd_event(payload[i], Form1.ScanCode(payload[i]), 0, 0);
-								Form1.keybd_event(payload[i], Form1.ScanCode(payload[i]), 2, 0);
+								Form1.keybd_event(payload[i], Form1.ScanCode(payload[i]), Form1.KEYEVENTF_KEYUP, 0);
 							}
 							buffer = new byte[255];
 						}
