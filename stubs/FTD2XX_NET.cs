@@ -36,9 +36,9 @@ namespace FTD2XX_NET
 
 		public FT_STATUS GetDeviceList(ref FT_DEVICE_INFO_NODE[] devicelist)
 		{
-			string str = Environment.GetEnvironmentVariable("FTDI_PORT");
-			devicelist = File.Exists(str)
-				? new FT_DEVICE_INFO_NODE[] { new FT_DEVICE_INFO_NODE { Type = FT_DEVICE.FT_DEVICE_232R, SerialNumber = str } }
+			string path = Environment.GetEnvironmentVariable("FTDI_PORT");
+			devicelist = File.Exists(path)
+				? new FT_DEVICE_INFO_NODE[] { new FT_DEVICE_INFO_NODE { Type = FT_DEVICE.FT_DEVICE_232R, SerialNumber = path } }
 				: new FT_DEVICE_INFO_NODE[0];
 			return FT_STATUS.FT_OK;
 		}

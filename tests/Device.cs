@@ -69,13 +69,13 @@ namespace FTDIService.Tests
 		private string[] WaitFor(int count, Func<string[]> read)
 		{
 			DateTime until = DateTime.Now.AddSeconds(20);
-			string[] strArray = read();
-			while (strArray.Length < count && DateTime.Now < until)
+			string[] found = read();
+			while (found.Length < count && DateTime.Now < until)
 			{
 				Thread.Sleep(100);
-				strArray = read();
+				found = read();
 			}
-			return strArray;
+			return found;
 		}
 
 		public void Dispose()
